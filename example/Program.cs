@@ -29,7 +29,7 @@ static class Program
     {
         foreach (ShellMenuItem item in menu.Items)
         {
-            string bitmap = item.Bitmap == null ? "" : $" [bitmap {item.Bitmap.Width}x{item.Bitmap.Height}]";
+            string bitmap = item.Bitmap == null ? "" : " [bitmap]";
             Console.WriteLine($"{indent}{item.Verb}: {item.Caption} - {item.HelpText}{bitmap}");
             Print(item.SubMenu, indent + "    ");
         }

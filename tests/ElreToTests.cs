@@ -58,22 +58,21 @@ public class ElreToTests : IDisposable
     [InlineData(1, "Resized", "-resize")]
     public void NormalizeAndResizeCopyTheFilesAndStartTheApp(int index, string target, string option)
     {
-        Assert.True(Run(Open(files), m => m.Items[0].SubMenu.Items[index]));
+        Func<bool> run = () => Run(Open(files), m => m.Items[0].SubMenu.Items[index]);
+        Assert.True(run());
         string copies = Path.Combine(folder, target);
         Assert.All(files, f => Assert.Equal(f, File.ReadAllText(Path.Combine(copies, Path.GetFileName(f)))));
         WaitForLog($"{option} {copies} -context");
+        // The copies exist: the error dialog throws without a display.
+        Assert.Throws<TypeInitializationException>(() => run());
     }
 
     [Fact]
-    public void FailsWithoutInstallPathOrWhenTheCopiesExist()
+    public void FailsWithoutInstallPath()
     {
-        Func<ShellMenu, ShellMenuItem> normalize = m => m.Items[0].SubMenu.Items[0];
         SetInstallPath(null);
-        Assert.False(Run(Open(files), normalize));
+        Assert.False(Run(Open(files), m => m.Items[0].SubMenu.Items[0]));
         Assert.False(Directory.Exists(Path.Combine(folder, "Normalized")));
-        SetInstallPath(StandIn);
-        Assert.True(Run(Open(files), normalize));
-        Assert.False(Run(Open(files), normalize));
     }
 
     [Fact]

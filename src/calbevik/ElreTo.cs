@@ -132,8 +132,9 @@ namespace ElreTo
                     {
                         System.IO.File.Copy(TargetFiles[i], folderName + "\\Normalized\\" + Path.GetFileName(TargetFiles[i]));
                     }
-                    catch (System.Exception)
+                    catch (System.Exception ex)
                     {
+                        System.Windows.Forms.MessageBox.Show(ex.ToString());
                         return false;
                     }
                 }
@@ -166,8 +167,9 @@ namespace ElreTo
                     {
                         System.IO.File.Copy(TargetFiles[i], folderName + "\\Resized\\" + Path.GetFileName(TargetFiles[i]));
                     }
-                    catch (System.Exception)
+                    catch (System.Exception ex)
                     {
+                        System.Windows.Forms.MessageBox.Show(ex.ToString());
                         return false;
                     }
                 }
