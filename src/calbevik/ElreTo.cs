@@ -81,8 +81,8 @@ namespace ElreTo
             }
             else
             {
-                ShellMenuItem iparentItem = e.Menu.AddItem("Edit with SELLAVEX Image Resizer/Rotater", "menuitem1", "Edit picture with SELLAVEX Image Software");
-                iparentItem.SetBitmap(bmp);
+                ShellMenuItem editItem = e.Menu.AddItem("Edit with SELLAVEX Image Resizer/Rotater", "menuitem1", "Edit picture with SELLAVEX Image Software");
+                editItem.SetBitmap(bmp);
             }
         }
 
